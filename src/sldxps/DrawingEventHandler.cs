@@ -19,6 +19,20 @@ namespace sldxps
             // drawing. The attach logic only builds this handler for swDocDRAWING models.
             this.doc = (DrawingDoc)document;
         }
+
+        public override bool AttachEventHandlers()
+        {
+            this.doc.DestroyNotify += this.OnDestroy;
+            this.doc.FileSavePostNotify += this.OnFileSavePost;
+            return base.AttachEventHandlers();
+        }
+
+        public override bool DetachEventHandlers()
+        {
+            this.doc.DestroyNotify -= this.OnDestroy;
+            this.doc.FileSavePostNotify -= this.OnFileSavePost;
+            return base.DetachEventHandlers();
+        }
         
 
         // Drawing event methods

@@ -147,7 +147,10 @@ namespace sldxps
 
             DetachEventHandlers();
 
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(iSwApp);
+            if (Marshal.IsComObject(iSwApp))
+            {
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(iSwApp);
+            }
             iSwApp = null;
             //The addin _must_ call GC.Collect() here in order to retrieve all managed code pointers 
             GC.Collect();
@@ -222,9 +225,7 @@ namespace sldxps
                 {
                     bXPSPresent = true;
                 }
-                // This reads the default flag of printDoc's own settings, not of the printer at
-                // index i.
-                if (printDoc.PrinterSettings.IsDefaultPrinter)
+                if (new PrinterSettings { PrinterName = PrinterSettings.InstalledPrinters[i] }.IsDefaultPrinter)
                     defaultprinterName = PrinterSettings.InstalledPrinters[i];
             }
         }
@@ -257,8 +258,8 @@ namespace sldxps
 
 
             // Cuts the name right after the 6-character extension, e.g. "a.eprtx.x" has i = 1, so
-            // Remove(7) gives "a.eprtx".
-            filename = test.Remove(i + 6);
+            // Substring(0, 7) gives "a.eprtx".
+            filename = test.Substring(0, i + 6);
             #endregion
 
             #region CHECKING IF PRINTER IS INSTALLED
@@ -274,10 +275,39 @@ namespace sldxps
             PrintToXPS(filename);
         }
 
+        /// <summary>
+        /// Prints the active document to filename on the XPS printer, then gives it back the default printer.
+        /// </summary>
+        /// <param name="filename"></param>
+        public void PrintToXPS(string filename)
+        {
+            ModelDoc2 modDoc = (ModelDoc2)this.iSwApp.ActiveDoc;
+            modDoc.Printer = xpsPrinterName;
+            modDoc.Extension.PrintOut2(null, 1, true, xpsPrinterName, filename);
+            modDoc.Printer = this.defaultprinterName;
+        }
+
         #endregion
 
         #region Event Methods
 
+        public bool AttachSwEvents()
+        {
+            this.SwEventPtr.ActiveDocChangeNotify += this.OnDocChange;
+            this.SwEventPtr.DocumentLoadNotify2 += this.OnDocLoad;
+            this.SwEventPtr.FileNewNotify2 += this.OnFileNew;
+            this.SwEventPtr.ActiveModelDocChangeNotify += this.OnModelChange;
+            return true;
+        }
+
+        public bool DetachSwEvents()
+        {
+            this.SwEventPtr.ActiveDocChangeNotify -= this.OnDocChange;
+            this.SwEventPtr.DocumentLoadNotify2 -= this.OnDocLoad;
+            this.SwEventPtr.FileNewNotify2 -= this.OnFileNew;
+            this.SwEventPtr.ActiveModelDocChangeNotify -= this.OnModelChange;
+            return true;
+        }
 
         public bool AttachEventHandlers()
         {

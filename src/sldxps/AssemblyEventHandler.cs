@@ -1,0 +1,43 @@
+using SolidWorks.Interop.sldworks;
+
+namespace sldxps
+{
+    /// <summary>
+    /// Hooks assembly events for the add-in.
+    /// </summary>
+    public class AssemblyEventHandler : DocumentEventHandler
+    {
+        private AssemblyDoc doc;
+
+        public AssemblyEventHandler(ModelDoc2 modDoc, SwAddin addin) : base(modDoc, addin)
+        {
+            this.doc = (AssemblyDoc)document;
+        }
+
+        public override bool AttachEventHandlers()
+        {
+            this.doc.DestroyNotify += this.OnDestroy;
+            this.doc.FileSavePostNotify += this.OnFileSavePost;
+            return base.AttachEventHandlers();
+        }
+
+        public override bool DetachEventHandlers()
+        {
+            this.doc.DestroyNotify -= this.OnDestroy;
+            this.doc.FileSavePostNotify -= this.OnFileSavePost;
+            return base.DetachEventHandlers();
+        }
+
+        public int OnDestroy()
+        {
+            this.DetachEventHandlers();
+            return 0;
+        }
+
+        public int OnFileSavePost(int docType, string docFilename)
+        {
+            this.FileSavePost(docType, docFilename, ".easmx", ".easm");
+            return 0;
+        }
+    }
+}
