@@ -75,12 +75,14 @@ namespace sldxps
                 // 2012 = 2026, so the key lands under that release.
                 int solidworksVersion = version.Major - 20 + 2012;
                 string keypath = @"SOFTWARE\SolidWorks\SolidWorks " + solidworksVersion.ToString() + @"\Addins\{" + t.GUID.ToString().ToUpper() + @"}";
-                RegistryKey rk = hklm.CreateSubKey(keypath);
-                // The unnamed default value 0 is written along with Description and Title.
-                rk.SetValue(null, 0);
+                using (RegistryKey rk = hklm.CreateSubKey(keypath))
+                {
+                    // The unnamed default value 0 is written along with Description and Title.
+                    rk.SetValue(null, 0);
 
-                rk.SetValue("Description", SWattr.Description);
-                rk.SetValue("Title", SWattr.Title);
+                    rk.SetValue("Description", SWattr.Description);
+                    rk.SetValue("Title", SWattr.Title);
+                }
             }
             catch (ArgumentException e)
             {
@@ -101,8 +103,10 @@ namespace sldxps
                 string keypath = @"SOFTWARE\SolidWorks\" + solidworksVersion + @"\Addins\{" + guid + @"}";
                 // DeleteSubKey throws when the key is absent, so it is checked first and
                 // unregistering twice does nothing.
-                if (hklm.OpenSubKey(keypath) != null)
+                RegistryKey rk = hklm.OpenSubKey(keypath);
+                if (rk != null)
                 {
+                    rk.Close();
                     hklm.DeleteSubKey(keypath);
                 }
             }

@@ -45,6 +45,7 @@ namespace sldxps.Tests
             SwAddinAttribute attribute = (SwAddinAttribute)Attribute.GetCustomAttribute(typeof(SwAddin), typeof(SwAddinAttribute));
             string keypath = @"SOFTWARE\SolidWorks\SolidWorks 2026\Addins\{" + typeof(SwAddin).GUID.ToString().ToUpper() + "}";
             SwAddin.RegisterFunction(typeof(SwAddin));
+            Assert.Contains(attribute.Title, File.ReadAllText(Path.Combine("/etc/mono/registry/LocalMachine", keypath.ToLower().Replace('\\', '/'), "values.xml")));
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(keypath))
             {
                 Assert.Equal(0, key.GetValue(null));
