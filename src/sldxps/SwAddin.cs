@@ -66,7 +66,6 @@ namespace sldxps
             #endregion
 
             var hklm = Registry.LocalMachine;
-            var hkcu = Registry.CurrentUser;
 
             try
             {
@@ -94,7 +93,6 @@ namespace sldxps
         public static void UnregisterFunction(Type t)
         {
             var hklm = Registry.LocalMachine;
-            var hkcu = Registry.CurrentUser;
             try
             {
                 Version version = Assembly.GetExecutingAssembly().GetName().Version;
@@ -372,9 +370,7 @@ namespace sldxps
 
         public bool DetachModelEventHandler(ModelDoc2 modDoc)
         {
-            DocumentEventHandler modDocHandler = (DocumentEventHandler)openDocs[modDoc];
             openDocs.Remove(modDoc);
-            modDoc = null;
             return true;
         }
 
@@ -383,7 +379,6 @@ namespace sldxps
             DetachSwEvents();
 
             //Close events on all currently open docs
-            ModelDoc2 modDoc;
             DocumentEventHandler modDocHandler;
             int numKeys = openDocs.Count;
             object[] keys = new Object[numKeys];
