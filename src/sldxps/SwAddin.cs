@@ -236,32 +236,31 @@ namespace sldxps
         public void SaveAsXPS(string filename)
         {
             #region checking for file extensions
-            string test = filename;
             int i;
             int docType = ((ModelDoc2)iSwApp.ActiveDoc).GetType();
 
             switch (docType)
             {
                 case (int)swDocumentTypes_e.swDocPART:
-                    i = test.IndexOf(".eprtx", StringComparison.OrdinalIgnoreCase);
+                    i = filename.IndexOf(".eprtx", StringComparison.OrdinalIgnoreCase);
                     break;
                 case (int)swDocumentTypes_e.swDocASSEMBLY:
-                    i = test.IndexOf(".easmx", StringComparison.OrdinalIgnoreCase);
+                    i = filename.IndexOf(".easmx", StringComparison.OrdinalIgnoreCase);
                     break;
                 case (int)swDocumentTypes_e.swDocDRAWING:
-                    i = test.ToLower().IndexOf(".edrwx", StringComparison.OrdinalIgnoreCase);
+                    i = filename.IndexOf(".edrwx", StringComparison.OrdinalIgnoreCase);
                     break;
 
                 default:
 
-                    i = test.ToLower().IndexOf(".eprtx", StringComparison.OrdinalIgnoreCase);
+                    i = filename.IndexOf(".eprtx", StringComparison.OrdinalIgnoreCase);
                     break;
             }
 
 
             // Cuts the name right after the 6-character extension, e.g. "a.eprtx.x" has i = 1, so
             // Substring(0, 7) gives "a.eprtx".
-            filename = test.Substring(0, i + 6);
+            filename = filename.Substring(0, i + 6);
             #endregion
 
             #region CHECKING IF PRINTER IS INSTALLED
