@@ -151,7 +151,7 @@ namespace sldxps
 
             if (Marshal.IsComObject(iSwApp))
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(iSwApp);
+                Marshal.ReleaseComObject(iSwApp);
             }
             iSwApp = null;
             //The addin _must_ call GC.Collect() here in order to retrieve all managed code pointers 
